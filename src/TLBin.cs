@@ -598,10 +598,10 @@ namespace LinkWave
             foreach (var item in Directory.GetFiles(wavePath, "*.*", SearchOption.AllDirectories))
             {
                 int NData2 = 0;
-                // Joined output (.j), per-channel data (.KFLnc) and .err files are left out of the
-                // scan.
+                // Joined output (.j), per-channel data (.KFLnc), DADISP samples (.DAT) and .err
+                // files are left out of the scan.
                 if (Path.GetExtension(item) == ".j" || Path.GetExtension(item) == ".KFLnc" ||
-                    Path.GetExtension(item) == ".err")
+                    Path.GetExtension(item) == ".DAT" || Path.GetExtension(item) == ".err")
                 {
                 }
                 else
@@ -689,11 +689,11 @@ namespace LinkWave
             //ファイル名からデータを繋ぎ、その後、ファイル名で保存しなおす。
             //ファイル名Yをすべて読んで、繋ぐ。
             waveFileName.Sort();
-            // The file length in seconds comes from NData and the clock of the recording loaded
-            // before this call. For example, 6000 samples at 100 Hz is 60 s, so after a start of
-            // 10:00:00 the next file is expected at 10:01:00.
-            double FileSec = (double)NData / (double)iSamplingClock;
             Read(waveFileName[0]);
+            // The file length in seconds comes from NData and the clock of the first file. For
+            // example, 6000 samples at 100 Hz is 60 s, so after a start of 10:00:00 the next file
+            // is expected at 10:01:00.
+            double FileSec = (double)NData / (double)iSamplingClock;
             DateTime Dendd = DateTime.Parse(new string(Etime));
             strs.Add(waveFileName[0]);
             for (int i = 1; i < waveFileName.Count; i++)
