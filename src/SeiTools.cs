@@ -151,10 +151,9 @@ namespace LinkWave
 			util[58] = 800000;
 			util[59] = 1000000;
 
-			// For max at or below 0.001 the loop never assigns, so this floor (or 0 for max
-			// exactly 0.001... only when no entry is below it) stays; a negative or zero max
-			// returns 0.001.
-			if (max < 0.001)
+			// For max at or below 0.001 the loop never assigns, so this floor stays; a negative or
+			// zero max returns 0.001.
+			if (max <= 0.001)
 				gmax = (float)0.001;
 
 			// Picks the step just above the last table entry below max; entries are ascending, so
@@ -474,9 +473,8 @@ namespace LinkWave
 			int Ss = t.Second;		//秒
 			// Packs the fields most-significant first: year offset from 1998, then 4 bits month, 5
 			// bits day, 5 bits hour, 6 bits minute, 6 bits second. Example: 1999-01-02 03:04:05
-			// gives 1*67108864 + 1*4194304 + 2*131072 + 3*4096 + 4*64 + 5 = 71578885, written as
-			// "0444300C5" is wrong; ToString("X8") yields "0444300C5" only past 8 digits, here it
-			// is "04443 0C5" without the space.
+			// gives 1*67108864 + 1*4194304 + 2*131072 + 3*4096 + 4*64 + 5 = 71577861, written as
+			// "04443105".
 			int res = (Yy - 1998) * (16 * 32 * 32 * 64 * 64) +  //年と上位ビット
 						Mo * (32 * 32 * 64 * 64) +	//月と上位ビット
 						Dd * (32 * 64 * 64) +		//日と上位ビット

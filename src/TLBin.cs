@@ -196,9 +196,10 @@ namespace LinkWave
         public TLBin(string fileName)
         {
             Read(fileName);
-            // Truncates 1/Dt to a whole sampling clock in Hz; for example, Dt = 0.01 gives 100.
+            // Rounds 1/Dt to the nearest whole sampling clock in Hz; for example, Dt = 0.01 gives
+            // 100, also where the float Dt makes 1/Dt fall just under it.
             double x = 1.0 / Dt + 0.0000000000000001;
-            iSamplingClock = (int)x;
+            iSamplingClock = (int)Math.Round(x);
         }
 
         public bool ReadDatol100(string fileName)
@@ -566,8 +567,9 @@ namespace LinkWave
                         int x = Ch[i].Data[j];
                         ave += x;
                     }
-                    // Divides the sum by `num` and truncates toward zero to get Zero.
-                    ave /= num;
+                    // Divides the sum by the number of samples summed and truncates toward zero to
+                    // get Zero.
+                    ave /= num - offset;
                     Ch[i].Zero = (int)ave;
                 }
             }
