@@ -365,12 +365,13 @@ namespace LinkWave
         }
 
         /// <summary>
-        /// Reads a recording and hands back its channel array through `ch`. `ch` is null if no
-        /// reader ran.
+        /// Reads a recording and hands back its channel array through `ch`. `ch` is null and
+        /// NData is 0 if no reader ran.
         /// </summary>
         public void Read(string fileName, out OJKS_CH[] ch)
         {
             ch = null;
+            NData = 0;
             Memo = new byte[384];
             FileInfo fi = new FileInfo(fileName);
             ReadFileName = fileName;
@@ -389,7 +390,7 @@ namespace LinkWave
                         Head = binaryReader.ReadChars(192);
                         string ext = Path.GetExtension(fileName).ToLower();
                         // Only a .hed file whose header starts with "DATASET" is parsed here. For
-                        // any other file, the fields keep their earlier values.
+                        // any other file, the other fields keep their earlier values.
                         if (ext == ".hed" && new string(Head).Substring(0, 7) == "DATASET")
                         {
                             binaryReader.Close();
@@ -407,13 +408,13 @@ namespace LinkWave
                     if (iSamplingClock == 0)
                     {
                         double x = 1.0f / Dt + 0.0000000000000001;
-                        iSamplingClock = (int)x;
+                        iSamplingClock = (int)Math.Round(x);
                     }
                     return;
                 }
             }
             double x0 = 1.0f / Dt + 0.0000000000000001;
-            iSamplingClock = (int)x0;
+            iSamplingClock = (int)Math.Round(x0);
         }
 
 
@@ -717,6 +718,7 @@ namespace LinkWave
                     if (strs.Count > 1)
                     {
                         //'チャンネルを一周させる
+                        Read(strs[0]);
                         Ch0 = new OJKS_CH[Nch];
                         for (int j = 0; j < Nch; j++)
                         {

@@ -36,15 +36,23 @@ namespace LinkWave.Tests
         }
 
         [Fact]
-        public void FileShorterThan256BytesHasNoData()
+        public void FileShorterThan256BytesOrNotAHeaderHasNoData()
         {
             string dir = Recordings.NewFolder();
             string hed = Path.Combine(dir, "S.hed");
             File.WriteAllText(hed, "DATASET S\nNUM_SAMPS 4\n");
-            var t = new TLBin(1, 10);
+            var t = new TLBin(Recordings.Dadisp(dir, "R", "TIME 10:00:00\nRATE 1000", 4));
+            Assert.Equal(1000, t.iSamplingClock);
 
             t.Read(hed);
 
+            Assert.Equal(0, t.NData);
+            Assert.Equal(1000, t.iSamplingClock);
+
+            string txt = Path.Combine(dir, "notes.txt");
+            File.WriteAllText(txt, new string('x', 300));
+            t.Read(Path.Combine(dir, "R.hed"));
+            t.Read(txt);
             Assert.Equal(0, t.NData);
         }
 
@@ -220,6 +228,8 @@ namespace LinkWave.Tests
         public void JoinsListOnFreshObject()
         {
             string dir = Recordings.JoinFolder();
+            // A0005, which starts no run, has one channel fewer than the run before it.
+            Recordings.Dadisp(dir, "A0005", "SERIES CH1\nTIME 10:05:00\nRATE 100\nVERT_UNITS V", 300, 5000);
             var list = Directory.GetFiles(dir, "*.hed").ToList();
 
             List<string> files = new TLBin(0, 0).LinkWave(list);
