@@ -221,9 +221,8 @@ namespace LinkWave
 				smargin_left = (string)regkey.GetValue("margin_left");
 				smargin_right = (string)regkey.GetValue("margin_right");
 				smargin_top = (string)regkey.GetValue("margin_top");
-				// The parsed value is unused, but Parse still throws when margin_bottom is missing
-				// or not numeric.
-				dmargin_bottom = double.Parse(smargin_bottom);
+				// The parsed value is unused; a missing or non-numeric margin_bottom does not throw.
+				double.TryParse(smargin_bottom, out dmargin_bottom);
 				regkey.Close();
 			}
 		}
@@ -299,18 +298,16 @@ namespace LinkWave
 			string str;
 			if (byteSize == 1)
 			{
-				ch = new char[bytes.Length];
-				// Copies bytes.Length characters starting at offset, so offset must leave that
-				// many bytes in the array.
-				for (int i = 0, j = offset; i < bytes.Length; i++, j++)
+				// Copies the bytes from offset to the end of the array.
+				ch = new char[bytes.Length - offset];
+				for (int i = 0, j = offset; i < ch.Length; i++, j++)
 					ch[i] = Convert.ToChar(bytes[j]);
 			}
 			else
 			{
-				// The two-byte path reads UTF-16 little-endian pairs from index 0; offset is not
-				// applied here.
-				ch = new char[bytes.Length / 2];
-				int j = 0;
+				// The two-byte path reads UTF-16 little-endian pairs from offset on.
+				ch = new char[(bytes.Length - offset) / 2];
+				int j = offset;
 				for (int i = 0; i < ch.Length; i++)
 				{
 					ch[i] = BitConverter.ToChar(bytes, j);
@@ -327,9 +324,8 @@ namespace LinkWave
 		/// </summary>
 		public static string spssp(string s)
 		{
-			// Each pass halves runs of spaces, so three passes reduce runs of up to 8 spaces to
-			// one; longer runs keep more than one space.
-			Regex re = new Regex("  ");
+			// Each run of two or more spaces becomes one space.
+			Regex re = new Regex(" {2,}");
 			s = re.Replace(s, " ");
 			s = re.Replace(s, " ");
 			s = re.Replace(s, " ");
@@ -422,8 +418,8 @@ namespace LinkWave
 			// Unpacks in the reverse order of Date2FileName, lowest field first: 6 bits second, 6
 			// bits minute, 5 bits hour, 5 bits day, 4 bits month, and the rest as years after
 			// 1998.
-			int i = Convert.ToInt32(str, 16);
-			int ss, mm, hh, dd, yy, mo;
+			long i = Convert.ToInt64(str, 16);
+			long ss, mm, hh, dd, yy, mo;
 			ss = i & 0x3F;
 			i /= 0x40;
 			mm = i & 0x3F;
@@ -475,7 +471,8 @@ namespace LinkWave
 			// bits day, 5 bits hour, 6 bits minute, 6 bits second. Example: 1999-01-02 03:04:05
 			// gives 1*67108864 + 1*4194304 + 2*131072 + 3*4096 + 4*64 + 5 = 71577861, written as
 			// "04443105".
-			int res = (Yy - 1998) * (16 * 32 * 32 * 64 * 64) +  //年と上位ビット
+			// The sum is a long, so years from 2030 on do not overflow.
+			long res = (Yy - 1998L) * (16 * 32 * 32 * 64 * 64) +  //年と上位ビット
 						Mo * (32 * 32 * 64 * 64) +	//月と上位ビット
 						Dd * (32 * 64 * 64) +		//日と上位ビット
 						Hh * (64 * 64) +			//時と上位ビット
@@ -505,10 +502,11 @@ namespace LinkWave
 			try
 			{
 				p.Start();
-				// Stdout is read fully before stderr and before waiting; a child that fills the
-				// stderr pipe while stdout is still open can stall both processes.
+				// Stderr is read in the background while stdout is read, so a child that fills
+				// either pipe does not stall both processes.
+				var err = p.StandardError.ReadToEndAsync();
 				ret[0] = p.StandardOutput.ReadToEnd();
-				ret[1] = p.StandardError.ReadToEnd();
+				ret[1] = err.Result;
 				p.WaitForExit();
 				return (ret);
 			}

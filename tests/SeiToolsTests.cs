@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace LinkWave.Tests
@@ -89,6 +90,8 @@ namespace LinkWave.Tests
             var t = new DateTime(1999, 1, 2, 3, 4, 5);
             Assert.Equal("04443105", SeiTools.Date2FileName(t));
             Assert.Equal(t, SeiTools.FileName2Date("04443105"));
+            t = new DateTime(2031, 5, 6, 7, 8, 9);
+            Assert.Equal(t, SeiTools.FileName2Date(SeiTools.Date2FileName(t)));
         }
 
         [Fact]
@@ -97,6 +100,9 @@ namespace LinkWave.Tests
             string dir = Recordings.NewFolder();
             string[] r = SeiTools.RunModule("/bin/sh", "-c \"echo out; echo err >&2\"");
             Assert.Equal(new[] { "out\n", "err\n" }, r);
+            var run = Task.Run(() => SeiTools.RunModule("/bin/sh", "-c \"head -c 200000 /dev/zero >&2; echo out\""));
+            Assert.True(run.Wait(10000));
+            Assert.Equal(200000, run.Result[1].Length);
 
             SeiTools.Shell("/bin/sh", "-c \"sleep 1; touch " + dir + "/shell\"");
             Assert.True(File.Exists(Path.Combine(dir, "shell")));
@@ -124,7 +130,9 @@ namespace LinkWave.Tests
         public void ConvertsBytesAndText()
         {
             Assert.Equal("ABC", new SeiTools().ConvertBytesToStr(new byte[] { 0x41, 0x42, 0x43 }, 0, 1));
+            Assert.Equal("BC", new SeiTools().ConvertBytesToStr(new byte[] { 0x41, 0x42, 0x43 }, 1, 1));
             Assert.Equal("日本", new SeiTools().ConvertBytesToStr(Encoding.Unicode.GetBytes("日本"), 0, 2));
+            Assert.Equal("本", new SeiTools().ConvertBytesToStr(Encoding.Unicode.GetBytes("日本"), 2, 2));
             Assert.Equal("日本", SeiTools.ToShiftJis("日本"));
             byte[] nihon = Sjis.GetBytes("日本");
             Assert.Equal(nihon.Concat(new byte[2]), SeiTools.ToShiftJisByte("日本", 6));
