@@ -327,8 +327,6 @@ namespace LinkWave
 			// Each run of two or more spaces becomes one space.
 			Regex re = new Regex(" {2,}");
 			s = re.Replace(s, " ");
-			s = re.Replace(s, " ");
-			s = re.Replace(s, " ");
 			return s;
 		}			//半角スペース２個以上を１個に変換
 		/// <summary>
