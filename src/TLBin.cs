@@ -581,7 +581,7 @@ namespace LinkWave
         /// </summary>
         public List<string> LinkWave(string wavePath, string savefileName = null)
         {
-            string m4 = "";
+            string listing = "";
             List<string> goodFiles = new List<string>();
             if (!Directory.Exists(wavePath)) return goodFiles;
             //'調整用に0001.~のファイルは消してしまう
@@ -610,27 +610,27 @@ namespace LinkWave
                 else
                 {
                     Read(item);
-                    string s = new string(Head);
-                    string m2 = new string(Etime);
-                    m4 += s;
-                    if (s.Length >= 7 && s.Substring(0, 7) == "B-SC800"
+                    string head = new string(Head);
+                    string startTime = new string(Etime);
+                    listing += head;
+                    if (head.Length >= 7 && head.Substring(0, 7) == "B-SC800"
                         && Path.GetExtension(item).Substring(3, 1) != "b" )
                     {
                         try
                         {
                             DateTime d = SeiTools.FileName2Date(Path.GetFileNameWithoutExtension(item));
-                            m4 += ", " + Path.GetFileName(item) + ", " + m2 + ", " + d.ToString("yyyy/MM/dd HH:mm:ss") + Environment.NewLine;
+                            listing += ", " + Path.GetFileName(item) + ", " + startTime + ", " + d.ToString("yyyy/MM/dd HH:mm:ss") + Environment.NewLine;
                         }
                         catch (Exception)
                         {
-                            m4 += ", " + Path.GetFileName(item) + ", " + m2 + ", 変換できず" + Environment.NewLine;
+                            listing += ", " + Path.GetFileName(item) + ", " + startTime + ", 変換できず" + Environment.NewLine;
                         }
                     }
                     else
                     {
-                        m4 += ", " + Path.GetFileName(item) + ", " + m2 + Environment.NewLine;
+                        listing += ", " + Path.GetFileName(item) + ", " + startTime + Environment.NewLine;
                     }
-                    Print(m2);
+                    Print(startTime);
                     // A file is accepted only if it holds at least one second of samples and has a
                     // nonzero clock.
                     if (NData < iSamplingClock || iSamplingClock==0)
@@ -658,7 +658,7 @@ namespace LinkWave
             {
                 using (StreamWriter sw = new StreamWriter(savefileName))
                 {
-                    sw.WriteLine(m4);
+                    sw.WriteLine(listing);
                     sw.Close();
                 }
             }
@@ -686,9 +686,9 @@ namespace LinkWave
             {
                 return waveFileName;
             }
-            List<string> strs = new List<string>();
-            List<string> retstrs = new List<string>();
-            if (waveFileName.Count == 0) return retstrs;
+            List<string> run = new List<string>();
+            List<string> results = new List<string>();
+            if (waveFileName.Count == 0) return results;
             //ファイル名からデータを繋ぎ、その後、ファイル名で保存しなおす。
             //ファイル名Yをすべて読んで、繋ぐ。
             waveFileName.Sort();
@@ -697,28 +697,28 @@ namespace LinkWave
             // example, 6000 samples at 100 Hz is 60 s, so after a start of 10:00:00 the next file
             // is expected at 10:01:00.
             double FileSec = (double)NData / (double)iSamplingClock;
-            DateTime Dendd = DateTime.Parse(new string(Etime));
-            strs.Add(waveFileName[0]);
+            DateTime start = DateTime.Parse(new string(Etime));
+            run.Add(waveFileName[0]);
             for (int i = 1; i < waveFileName.Count; i++)
             {
-                DateTime Dendd2 = Dendd.AddSeconds(FileSec);
+                DateTime expectedStart = start.AddSeconds(FileSec);
                 Read(waveFileName[i]);
-                Dendd = DateTime.Parse(new string(Etime));
+                start = DateTime.Parse(new string(Etime));
 
-                Print(i.ToString() + "---" + Dendd2.ToLongDateString() + Dendd2.ToLongTimeString() + "^^" + waveFileName[i] + "*" + Dendd.ToLongDateString() + Dendd.ToLongTimeString());
+                Print(i.ToString() + "---" + expectedStart.ToLongDateString() + expectedStart.ToLongTimeString() + "^^" + waveFileName[i] + "*" + start.ToLongDateString() + start.ToLongTimeString());
                 //時間は後に1つシフトすると一致します
-                if (Dendd != Dendd2 || i + 1 == waveFileName.Count)//つまりこれが最後なら！
+                if (start != expectedStart || i + 1 == waveFileName.Count)//つまりこれが最後なら！
                 {
                     // The last file continues the run, so it is joined in rather than listed on
                     // its own.
-                    if (Dendd == Dendd2 && i + 1 == waveFileName.Count)//つなげちゃう！
+                    if (start == expectedStart && i + 1 == waveFileName.Count)//つなげちゃう！
                     {
-                        strs.Add(waveFileName[i]);
+                        run.Add(waveFileName[i]);
                     }
-                    if (strs.Count > 1)
+                    if (run.Count > 1)
                     {
                         //'チャンネルを一周させる
-                        Read(strs[0]);
+                        Read(run[0]);
                         Ch0 = new OJKS_CH[Nch];
                         for (int j = 0; j < Nch; j++)
                         {
@@ -727,9 +727,9 @@ namespace LinkWave
                             // each file in the run is appended.
                             Ch0[j].Data = new Int32[0];
                         }
-                        for (int k = 0; k < strs.Count; k++)
+                        for (int k = 0; k < run.Count; k++)
                         {
-                            Read(strs[k]);
+                            Read(run[k]);
                             Print("   " + k.ToString() + ":" + new string(Etime));
                             for (int j = 0; j < Nch; j++)
                             {
@@ -743,34 +743,34 @@ namespace LinkWave
                         }
                         // The first file is re-read so that the joined file keeps its header and
                         // start time. Only the sample arrays are then replaced.
-                        Read(strs[0]);
+                        Read(run[0]);
                         NData = Ch0[0].Data.Length;
                         for (int j = 0; j < Nch; j++)
                         {
                             Ch[j].Data = (Int32[])(Ch0[j].Data.Clone());
                         }
-                        Write(strs[0] + ".j");
-                        retstrs.Add(strs[0] + ".j");
-                        Print(" つなげた:" + strs[0] + ".j");
+                        Write(run[0] + ".j");
+                        results.Add(run[0] + ".j");
+                        Print(" つなげた:" + run[0] + ".j");
                     }
                     else
                     {
-                        retstrs.Add(strs[0]);
-                        Print(" そのまま:" + strs[0]);
+                        results.Add(run[0]);
+                        Print(" そのまま:" + run[0]);
                     }
                     // The last file does not continue the run, so it is returned on its own.
-                    if (Dendd != Dendd2 && i + 1 == waveFileName.Count)
+                    if (start != expectedStart && i + 1 == waveFileName.Count)
                     {
-                        retstrs.Add(waveFileName[i]);
+                        results.Add(waveFileName[i]);
                         Print(" そのまま:" + waveFileName[i]);
                     }
-                    strs.Clear();
+                    run.Clear();
                 }
                 // The file that broke a run, or continued it, is added so that the next comparison
                 // starts from it.
-                strs.Add(waveFileName[i]);
+                run.Add(waveFileName[i]);
             }
-            return retstrs;
+            return results;
         }
 
         private void Print(string s)
@@ -918,8 +918,8 @@ namespace LinkWave
             }
 
             //ここで数字データ読む。
-            string PnaScii = fileName.Substring(0, fileName.Length - 3) +"DAT";
-            using (System.IO.FileStream fs = new System.IO.FileStream(PnaScii, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+            string datFileName = fileName.Substring(0, fileName.Length - 3) +"DAT";
+            using (System.IO.FileStream fs = new System.IO.FileStream(datFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
             {
                 using (System.IO.BinaryReader binaryReader = new System.IO.BinaryReader(fs, System.Text.Encoding.ASCII))
                 {
