@@ -263,11 +263,9 @@ namespace LinkWave
 		/// <returns></returns>
 		public static bool SetPDFPrinter()
 		{
-			string installedPrinters;
 			foreach (string installedPrinter in PrinterSettings.InstalledPrinters)
 			{
-				installedPrinters = installedPrinter;
-				if (@"Adobe PDF" == installedPrinters)
+				if (@"Adobe PDF" == installedPrinter)
 				{
 					SetDefaultPrinter(@"Adobe PDF");
 					return true;
@@ -613,7 +611,7 @@ namespace LinkWave
 				bb = (byte)(b & 0x0F);
 				if (bb < 10) str += Convert.ToString(bb);
 			}
-			short wk = Convert.ToInt16(str.ToString().Trim());
+			short wk = Convert.ToInt16(str);
 			return wk;
 		} //bcd2short
 		/// <summary>
@@ -653,7 +651,7 @@ namespace LinkWave
 			for (int i = 1; i < tmpdir.Length - 1; i++)
 			{
 				FullPath = FullPath + "/" + tmpdir[i];
-				if (!Directory.Exists(FullPath) == true)
+				if (!Directory.Exists(FullPath))
 				{
 					Directory.CreateDirectory(FullPath);
 				}

@@ -204,10 +204,9 @@ namespace LinkWave
 
         public bool ReadDatol100(string fileName)
         {
-            string path = fileName;
             //データが無いときはfalse
             bool ret = true;
-            string f = "test";
+            string f;
             string[] vs;
             string[] a;
             int AS = 0;
@@ -696,7 +695,7 @@ namespace LinkWave
             // The file length in seconds comes from NData and the clock of the first file. For
             // example, 6000 samples at 100 Hz is 60 s, so after a start of 10:00:00 the next file
             // is expected at 10:01:00.
-            double FileSec = (double)NData / (double)iSamplingClock;
+            double FileSec = (double)NData / iSamplingClock;
             DateTime start = DateTime.Parse(new string(Etime));
             run.Add(waveFileName[0]);
             for (int i = 1; i < waveFileName.Count; i++)
@@ -747,7 +746,7 @@ namespace LinkWave
                         NData = Ch0[0].Data.Length;
                         for (int j = 0; j < Nch; j++)
                         {
-                            Ch[j].Data = (Int32[])(Ch0[j].Data.Clone());
+                            Ch[j].Data = (Int32[])Ch0[j].Data.Clone();
                         }
                         Write(run[0] + ".j");
                         results.Add(run[0] + ".j");
@@ -852,7 +851,6 @@ namespace LinkWave
             Head = "A-DADISP".ToCharArray();
             Npost = 0;
             chd = null;
-            string sa = "";
             int[] DaPoints=null;
             string sd = "";
             string st = "";
@@ -865,15 +863,14 @@ namespace LinkWave
                     string[] word = data.Split(' ');
                     if(word.Length >= 2)
                     {
-                        if (word[0] == "DATESET") { sa = word[0]; }
                         // Every line that fills per-channel arrays needs SERIES to come before it,
                         // because SERIES creates the array.
-                        if (word[0] == "SERIES") { string[] t = word[1].Split(','); chd = new OJKS_CH[t.Length]; Nch = (short)(t.Length); for (int i = 0; i < t.Length; i++) { chd[i].Name = t[i].ToCharArray(); } DaPoints = new int[t.Length]; }
+                        if (word[0] == "SERIES") { string[] t = word[1].Split(','); chd = new OJKS_CH[t.Length]; Nch = (short)t.Length; for (int i = 0; i < t.Length; i++) { chd[i].Name = t[i].ToCharArray(); } DaPoints = new int[t.Length]; }
                         // DATE is read as MM?DD?YYYY and rebuilt as YYYY/MM/DD so that the start
                         // time parses.
                         if (word[0] == "DATE") { sd = word[1].Substring(6,4)+"/"+ word[1].Substring(0, 2) +"/"+ word[1].Substring(3, 2); ; }
                         if (word[0] == "TIME") { st = word[1]; }
-                        if (word[0] == "RATE") { iSamplingClock = int.Parse(word[1]);Dt= (float)1.0/iSamplingClock; }
+                        if (word[0] == "RATE") { iSamplingClock = int.Parse(word[1]);Dt= 1.0f/iSamplingClock; }
                         if (word[0] == "VERT_UNITS") { string[] t = word[1].Split(','); if (t.Length != 1) { for (int i = 0; i < Nch; i++) { chd[i].Unit = t[i].ToCharArray(); } } else { for (int i = 0; i < Nch; i++){chd[i].Unit ="".ToCharArray();} } }
                         if (word[0] == "NUM_SAMPS") { NData = int.Parse(word[1]);    }
                         // DaPoints records how many decimal places each range value has. For
@@ -952,7 +949,6 @@ namespace LinkWave
             Head = "A-TMR211".ToCharArray();
             Npost = 0;
             chd = null;
-            string sa = "";
             int[] DaPoints = null;
             string sd = "";
             string st = "";
@@ -964,8 +960,7 @@ namespace LinkWave
                     string[] word = data.Split(' ');
                     if (word.Length >= 2)
                     {
-                        if (word[0] == "DATASET") { sa = word[1]; }
-                        if (word[0] == "SERIES") { string[] t = word[1].Split(','); Nch = (short)(t.Length); chd = new OJKS_CH[Nch]; for (int i = 0; i < Nch; i++) { chd[i].Name = t[i].ToCharArray(); } DaPoints = new int[Nch]; }
+                        if (word[0] == "SERIES") { string[] t = word[1].Split(','); Nch = (short)t.Length; chd = new OJKS_CH[Nch]; for (int i = 0; i < Nch; i++) { chd[i].Name = t[i].ToCharArray(); } DaPoints = new int[Nch]; }
                         if (word[0] == "DATE") { sd = word[1].Substring(6, 4) + "/" + word[1].Substring(0, 2) + "/" + word[1].Substring(3, 2); ; }
                         if (word[0] == "TIME") { st = word[1]; }
                         // The clock is 1 / INTERVAL, truncated after adding 0.01. For example,
