@@ -169,7 +169,7 @@ namespace LinkWave
 
 			// Above the table's top, scales by tens until max fits. Example: max 2500000 goes
 			// 1000000 → 10000000.
-			while (max > (gmax))
+			while (max > gmax)
 			{
 				gmax *= 10;
 			}

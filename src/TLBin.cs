@@ -394,8 +394,7 @@ namespace LinkWave
                         {
                             binaryReader.Close();
                             fs.Close();
-                            bool a = ReadDADISP(fileName, out ch);
-                            if (!a) failed = true;
+                            if (!ReadDADISP(fileName, out ch)) failed = true;
                         }
                     }
                 }
@@ -868,7 +867,7 @@ namespace LinkWave
                         if (word[0] == "SERIES") { string[] t = word[1].Split(','); chd = new OJKS_CH[t.Length]; Nch = (short)t.Length; for (int i = 0; i < t.Length; i++) { chd[i].Name = t[i].ToCharArray(); } DaPoints = new int[t.Length]; }
                         // DATE is read as MM?DD?YYYY and rebuilt as YYYY/MM/DD so that the start
                         // time parses.
-                        if (word[0] == "DATE") { sd = word[1].Substring(6,4)+"/"+ word[1].Substring(0, 2) +"/"+ word[1].Substring(3, 2); ; }
+                        if (word[0] == "DATE") { sd = word[1].Substring(6,4)+"/"+ word[1].Substring(0, 2) +"/"+ word[1].Substring(3, 2); }
                         if (word[0] == "TIME") { st = word[1]; }
                         if (word[0] == "RATE") { iSamplingClock = int.Parse(word[1]);Dt= 1.0f/iSamplingClock; }
                         if (word[0] == "VERT_UNITS") { string[] t = word[1].Split(','); if (t.Length != 1) { for (int i = 0; i < Nch; i++) { chd[i].Unit = t[i].ToCharArray(); } } else { for (int i = 0; i < Nch; i++){chd[i].Unit ="".ToCharArray();} } }
@@ -885,8 +884,7 @@ namespace LinkWave
             // channel array is replaced.
             if (sname == "TMR-211" || sname.Length >= 5 && sname.Substring(0, 5) == "TMR-3")
             {
-                bool b=ReadTMR211Head(fileName, out chd);
-                if (!b)
+                if (!ReadTMR211Head(fileName, out chd))
                 {
                     return false;
                 }
@@ -961,7 +959,7 @@ namespace LinkWave
                     if (word.Length >= 2)
                     {
                         if (word[0] == "SERIES") { string[] t = word[1].Split(','); Nch = (short)t.Length; chd = new OJKS_CH[Nch]; for (int i = 0; i < Nch; i++) { chd[i].Name = t[i].ToCharArray(); } DaPoints = new int[Nch]; }
-                        if (word[0] == "DATE") { sd = word[1].Substring(6, 4) + "/" + word[1].Substring(0, 2) + "/" + word[1].Substring(3, 2); ; }
+                        if (word[0] == "DATE") { sd = word[1].Substring(6, 4) + "/" + word[1].Substring(0, 2) + "/" + word[1].Substring(3, 2); }
                         if (word[0] == "TIME") { st = word[1]; }
                         // The clock is 1 / INTERVAL, truncated after adding 0.01. For example,
                         // 0.001 s gives 1000 Hz.
